@@ -1,0 +1,45 @@
+[System.Serializable]
+public class Hysteresis<T>
+{
+    private T _minTrigger;
+    private T _maxTrigger;
+    private T _value;
+    private bool _state;
+    private bool _trueOnLowValues;
+
+    public T Value
+    {
+        get => _value;
+        set
+        {
+            // The thresholds test the previous value, not the incoming one, so a change of state
+            // shows one assignment late. Between the two triggers the state is kept, which gives
+            // the hysteresis.
+            if((dynamic)_value <= _minTrigger)
+            {
+                _state = true;
+            }
+            if((dynamic)_value >= _maxTrigger)
+            {
+                _state = false;
+            }
+            _value = value;
+        }
+    }
+
+    /// <summary>
+    /// With trueOnLowValues false the meaning is inverted, so the result is true after crossing the
+    /// maximum.
+    /// </summary>
+    public bool GetState() => _trueOnLowValues ? _state : !_state;
+    public bool IsTrue => GetState();
+
+    public Hysteresis(T minTrigger, T maxTrigger, T defaultValue = default, bool defaultState = false, bool trueOnLowValues = true)
+    {
+        _minTrigger = minTrigger;
+        _maxTrigger = maxTrigger;
+        _value = defaultValue;
+        _state = defaultState;
+        _trueOnLowValues = trueOnLowValues;
+    }
+}
