@@ -76,8 +76,12 @@ public class Canon : MonoBehaviour
             }
             else
             {
-                // This branch takes from the right list without checking its count. It assumes the
-                // larger side was chosen to start, so right never runs out first.
+                if (rightCanons.Count <= 0 && leftCanons.Count > 0)
+                {
+                    canons.Add(leftCanons[0]);
+                    leftCanons.RemoveAt(0);
+                    continue;
+                }
                 canons.Add(rightCanons[0]);
                 rightCanons.RemoveAt(0);
             }

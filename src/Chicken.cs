@@ -68,7 +68,7 @@ public class Chicken : MonoBehaviour
 
                     switch (state)
                     {
-                        case Path.ComputeState.Idle:
+                        case Path.ComputeState.NoSpline:
                         case Path.ComputeState.Ended:
                             // A finished or idle path is regenerated, so the chicken keeps
                             // wandering.

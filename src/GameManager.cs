@@ -37,7 +37,8 @@ public class GameManager : Singleton<GameManager>
         CalibrationNeeded,
         ElbowPlacement,
         HandPlacement,
-        HandMovement
+        HandMovement,
+        LimitationSet
     }
 
     /// <summary>

@@ -12,9 +12,9 @@ public class Hysteresis<T>
         get => _value;
         set
         {
-            // The thresholds test the previous value, not the incoming one, so a change of state
-            // shows one assignment late. Between the two triggers the state is kept, which gives
-            // the hysteresis.
+            // The new value is stored, then tested against the triggers. Between the two triggers
+            // the state is kept, which gives the hysteresis.
+            _value = value;
             if((dynamic)_value <= _minTrigger)
             {
                 _state = true;
@@ -23,7 +23,6 @@ public class Hysteresis<T>
             {
                 _state = false;
             }
-            _value = value;
         }
     }
 

@@ -1,9 +1,7 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.TextCore;
 using Virtualis;
 using Virtualis.Device.Tracker;
-using Virtualis.Interfaces;
 using Virtualis.Tools;
 
 /// <summary>
