@@ -11,6 +11,19 @@ namespace Virtualis
 {
     public static class PatientManager
     {
+        /// <summary>
+        /// A new session: no parameters, no results, no listeners, not connected.
+        /// </summary>
+        public static void Reset()
+        {
+            GPv3.Parameters.Clear();
+            GPv3.Results.Clear();
+            Communication.OnInitialization = new UnityEvent();
+            Communication.OnPause = new UnityEvent();
+            Communication.OnPlay = new UnityEvent();
+            Communication.CommunicationEtablished = false;
+        }
+
         public static class GPv3
         {
             public static readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
