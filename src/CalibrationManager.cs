@@ -60,6 +60,7 @@ public class CalibrationManager : Singleton<CalibrationManager>
 
         //Get Hand and Elbow position after recenter
         CalibratedElbowTrackerTransform = ControllerManager.Instance.ElbowTransform;
+        CalibratedHandTrackerTransform = ControllerManager.Instance.GetHandTracker();
 
         //Determine the calibrated side
         Debug.Assert(Camera.main != null, "MainCamera is not defined");

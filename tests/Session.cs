@@ -36,14 +36,14 @@ public class Session
         PatientManager.GPv3.Results.TryGetValue(name, out object value) ? PatientManager.Communication.Format(value) : null;
 
     /// <summary>
-    /// Head, one elbow tracker right of the head, the right controller hanging below it, then a
-    /// click on Calibrate.
+    /// Head, one elbow tracker right of the head, the right controller hanging below it, a click
+    /// on Calibrate, then the hand away from the crank.
     /// </summary>
     public string Calibrate(bool right = true)
     {
         float side = right ? 1 : -1;
         return Do("head 0.01 1.2 0", $"tracker 0 {0.25f * side} 0.95 0.05", $"controller {(right ? "right" : "left")} {0.3f * side} 0.75 0.3",
-            "wait 0.1", "click calibrate", "wait 0.1");
+            "wait 0.1", "click calibrate", "wait 0.1", $"controller {(right ? "right" : "left")} 0 1.6 -0.5");
     }
 
     /// <summary>
