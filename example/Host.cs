@@ -15,7 +15,7 @@ public class Host
 {
     const string Usage = "usage: head X Y Z | tracker I X Y Z | controller left|right X Y Z | controller left|right off"
         + " | trigger left|right on|off | key NAME | set NAME VALUE | connect | click calibrate|recalibrate|changearm|arm-left|arm-right|quit"
-        + " | wait SECONDS | show | results";
+        + " | wait SECONDS | show | results | analyse SECONDS SCALE";
 
     readonly TextWriter output;
 
@@ -101,6 +101,11 @@ public class Host
                 return true;
             case "show" when words.Length == 1:
                 Show();
+                return true;
+            case "analyse" when words.Length == 3:
+                var analyser = new GameObject("CastleDestructionAnalyser").AddComponent<Debug_CastleDestructionAnalyser>();
+                analyser.timeBetwennTwoBullets = Number(words[1]);
+                analyser.timeScale = Number(words[2]);
                 return true;
             case "results" when words.Length == 1:
                 foreach (var result in PatientManager.GPv3.Results)

@@ -42,6 +42,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.Reset();
+            Physics.Reset();
             loading = true;
             try
             {
@@ -73,10 +74,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Runs the frames of that much game time (scaled by Time.timeScale).
+        /// </summary>
         public static void Run(float seconds)
         {
-            int frames = (int)Math.Round(seconds / FrameTime);
-            for (int i = 0; i < frames && !Application.quitting; i++)
+            float end = Time.time + seconds - 1e-3f;
+            while (Time.time < end && Time.timeScale > 0 && !Application.quitting)
             {
                 Step();
             }
