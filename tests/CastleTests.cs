@@ -54,10 +54,13 @@ public class CastleTests
         Session session = CastleStanding();
         Canon.FireRandomCanon();
         Canon_Ball ball = Object.FindObjectsOfType<Canon_Ball>().Single();
-        while (!Explosion())
+        for (int i = 0; i < 60 && !Explosion(); i++)
         {
             session.Do("wait 0.05");
         }
+        Assert.True(Explosion());
+        // Held in place, so that it does not fall out of the scene once its collider is gone.
+        ball.GetComponent<Rigidbody>().isKinematic = true;
         session.Do("wait 0.1");
         AudioSource explosion = Explosion().GetComponent<AudioSource>();
         Assert.Same(ball.explosionClip, explosion.clip);

@@ -71,17 +71,17 @@ public class RuleTests
     [Fact]
     public void PathsJoinTwoBorderPointsAlongAllowedLinks()
     {
+        // The ends are drawn at random, and may draw the same border point, which has no path.
         var both = Graph(PathGraph.Link.Direction.Both, PathGraph.Link.Direction.Both);
-        for (int i = 0; i < 10; i++)
-        {
-            List<Point> path = both.graph.ComputePath();
-            Assert.Contains(path.ToArray(), new[] { new[] { both.a, both.m, both.b }, new[] { both.b, both.m, both.a } });
-        }
+        List<List<Point>> paths = Enumerable.Range(0, 40).Select(_ => both.graph.ComputePath()).Where(p => p != null).ToList();
+        Assert.Contains(paths, p => p.SequenceEqual(new[] { both.a, both.m, both.b }));
+        Assert.Contains(paths, p => p.SequenceEqual(new[] { both.b, both.m, both.a }));
+        Assert.All(paths, p => Assert.Equal(3, p.Count));
 
         var oneWay = Graph(PathGraph.Link.Direction.AB, PathGraph.Link.Direction.AB);
-        List<List<Point>> paths = Enumerable.Range(0, 40).Select(_ => oneWay.graph.ComputePath()).ToList();
-        Assert.All(paths.Where(p => p != null), p => Assert.Equal(new[] { oneWay.a, oneWay.m, oneWay.b }, p));
-        Assert.Contains(paths, p => p != null);
+        paths = Enumerable.Range(0, 40).Select(_ => oneWay.graph.ComputePath()).Where(p => p != null).ToList();
+        Assert.NotEmpty(paths);
+        Assert.All(paths, p => Assert.Equal(new[] { oneWay.a, oneWay.m, oneWay.b }, p));
 
         Assert.Null(Graph(PathGraph.Link.Direction.Both, PathGraph.Link.Direction.Both, false).graph.ComputePath());
     }
