@@ -403,7 +403,7 @@ public class Scene
 
     /// <summary>
     /// Chickens walk a small graph of paths: border points on the edges of the field, inner
-    /// crossings, and one one-way link. Birds fly overhead.
+    /// crossings, and a one-way loop through the north point. Birds fly overhead.
     /// </summary>
     void BuildAnimals()
     {
@@ -422,6 +422,7 @@ public class Scene
         pathGraph.links.Add(new PathGraph.Link(a, b, PathGraph.Link.Direction.Both));
         pathGraph.links.Add(new PathGraph.Link(b, east, PathGraph.Link.Direction.Both));
         pathGraph.links.Add(new PathGraph.Link(a, north, PathGraph.Link.Direction.AB));
+        pathGraph.links.Add(new PathGraph.Link(north, b, PathGraph.Link.Direction.AB));
         pathGraph.links.Add(new PathGraph.Link(south, b, PathGraph.Link.Direction.Both));
         for (int i = 0; i < 2; i++)
         {
