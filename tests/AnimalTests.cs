@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -16,16 +17,34 @@ public class AnimalTests
         Assert.Equal("animals: hidden", session.Line("animals:"));
     }
 
+    /// <summary>
+    /// Runs frames while the chicken walks. Its paths are searched on a worker thread, so a
+    /// chicken that stands still is given real time to get its path.
+    /// </summary>
     static List<Vector3> Walk(Session session, Chicken chicken, int frames, List<Vector3> forwards = null)
     {
         var positions = new List<Vector3>();
         for (int i = 0; i < frames; i++)
         {
+            Vector3 before = chicken.transform.position;
             session.Do("wait 0.0166667");
+            if (chicken.animator.GetBool("Walking") && chicken.transform.position == before)
+            {
+                Thread.Sleep(1);
+            }
             positions.Add(chicken.transform.position);
             forwards?.Add(chicken.transform.forward);
         }
         return positions;
+    }
+
+    static void WalkUntil(Session session, Chicken chicken, System.Func<bool> condition)
+    {
+        for (int i = 0; i < 1000 && !condition(); i++)
+        {
+            Walk(session, chicken, 1);
+        }
+        Assert.True(condition());
     }
 
     [Fact]
@@ -33,7 +52,8 @@ public class AnimalTests
     {
         var session = new Session();
         Chicken chicken = session.Scene.chickens[0];
-        session.Do("set show_animals true", "wait 0.2");
+        session.Do("set show_animals true", "wait 0.0166667");
+        WalkUntil(session, chicken, () => chicken.transform.position.y > -5);
         Vector3[] borders = session.Scene.pathGraph.GetComponentsInChildren<Point>().Where(p => p.border).Select(p => p.transform.position).ToArray();
         Assert.Equal(0, chicken.transform.position.y, 3);
         Assert.True(borders.Min(b => Vector3.Distance(b, chicken.transform.position)) > 0.5f);
@@ -61,17 +81,17 @@ public class AnimalTests
         chicken.minPauseTime = chicken.maxPauseTime = 0.5f;
         chicken.minSpeed = 1;
         chicken.maxSpeed = 5;
-        session.Do("set show_animals true", "wait 0.6");
-        Assert.False(chicken.animator.GetBool("Walking"));
+        session.Do("set show_animals true", "wait 0.0166667");
+        WalkUntil(session, chicken, () => chicken.transform.position.y > -5);
+        WalkUntil(session, chicken, () => !chicken.animator.GetBool("Walking"));
         float multiplier = chicken.path.speedMultiplier;
         List<Vector3> paused = Walk(session, chicken, 20);
         Assert.Equal(paused[0], paused[19]);
-        session.Do("wait 0.4");
-        Assert.True(chicken.animator.GetBool("Walking"));
+        WalkUntil(session, chicken, () => chicken.animator.GetBool("Walking"));
         Assert.NotEqual(multiplier, chicken.path.speedMultiplier);
         Assert.Equal(chicken.path.speedMultiplier, chicken.animator.GetFloat("SpeedMultiplier"));
-        List<Vector3> walking = Walk(session, chicken, 5);
-        Assert.NotEqual(walking[0], walking[4]);
+        List<Vector3> walking = Walk(session, chicken, 10);
+        Assert.NotEqual(walking[0], walking[9]);
     }
 
     [Fact]
