@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
+using TMPro;
 using UnityEngine;
 using Valve.VR;
 using Virtualis;
@@ -15,7 +15,7 @@ public class Host
 {
     const string Usage = "usage: head X Y Z | tracker I X Y Z | controller left|right X Y Z | controller left|right off"
         + " | trigger left|right on|off | key NAME | set NAME VALUE | connect | click calibrate|recalibrate|changearm|arm-left|arm-right|quit"
-        + " | wait SECONDS | show | results | analyse SECONDS SCALE";
+        + " | wait SECONDS | show | results | capture FOLDER | analyse SECONDS SCALE | validate digit|phone CHARS | dropdown A B";
 
     readonly TextWriter output;
 
@@ -107,6 +107,18 @@ public class Host
                 analyser.timeBetwennTwoBullets = Number(words[1]);
                 analyser.timeScale = Number(words[2]);
                 return true;
+            case "capture" when words.Length == 2:
+                Capture(words[1]);
+                return true;
+            case "validate" when words.Length == 3 && (words[1] == "digit" || words[1] == "phone"):
+                Validate(words[1] == "digit" ? new TMP_DigitValidator() : new TMP_PhoneNumberValidator(), words[2]);
+                return true;
+            case "dropdown" when words.Length == 3:
+                Scene.dropdown.value = int.Parse(words[1], CultureInfo.InvariantCulture);
+                Scene.dropdownWithPlaceholder.value = int.Parse(words[2], CultureInfo.InvariantCulture);
+                Scene.dropdownSample.OnButtonClick();
+                output.WriteLine(Scene.dropdownText.text);
+                return true;
             case "results" when words.Length == 1:
                 foreach (var result in PatientManager.GPv3.Results)
                 {
@@ -115,6 +127,45 @@ public class Host
                 return true;
         }
         return false;
+    }
+
+    /// <summary>
+    /// The documentation capture, writing into the folder: the four calibration pictures a
+    /// quarter second apart, and an instant one now. It takes the preview character over, so the
+    /// preview's animation, which sets the character's side each frame, stops.
+    /// </summary>
+    void Capture(string folder)
+    {
+        Scene.preview.enabled = false;
+        folder = folder.EndsWith("/") ? folder : folder + "/";
+        Directory.CreateDirectory(folder);
+        var gameObject = new GameObject("Capture");
+        gameObject.SetActive(false);
+        TextureToPNG texture = gameObject.AddComponent<TextureToPNG>();
+        Scene.Set(texture, "render", Scene.previewTexture);
+        Scene.Set(texture, "cam", Scene.previewCamera);
+        global::Capture capture = gameObject.AddComponent<global::Capture>();
+        Scene.Set(capture, "textureToPNG", texture);
+        Scene.Set(capture, "characterVisualSide", Scene.previewCharacter);
+        Scene.Set(capture, "calibrationOutputPath", folder);
+        Scene.Set(capture, "instantOutputPath", folder);
+        gameObject.SetActive(true);
+        capture.InstantCapture();
+    }
+
+    /// <summary>
+    /// Types the characters one by one into an input field with that validator, as the field
+    /// sends them, and prints the field.
+    /// </summary>
+    void Validate(TMP_InputValidator validator, string characters)
+    {
+        string text = "";
+        int caret = 0;
+        foreach (char ch in characters)
+        {
+            validator.Validate(ref text, ref caret, ch);
+        }
+        output.WriteLine(text);
     }
 
     /// <summary>

@@ -31,6 +31,11 @@ public class Scene
     public PatientArmFeedback armFeedback;
     public PreviewManager preview;
     public CharacterVisualSide previewCharacter;
+    public Camera previewCamera;
+    public RenderTexture previewTexture = new RenderTexture(256, 192, 24);
+    public DropdownSample dropdownSample;
+    public TMPro.TMP_Dropdown dropdown, dropdownWithPlaceholder;
+    public TMPro.TextMeshProUGUI dropdownText;
     public TrackerHandler trackerHandler;
     public GameObject trackerModel;
     public CastleBuilder castle;
@@ -75,7 +80,7 @@ public class Scene
         Variables.ForearmAngle = Variables.ForearmAngleUnclamped = 30;
     }
 
-    static void Set(object target, string field, object value) =>
+    internal static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
     static GameObject Make(string name, Transform parent = null, Vector3 position = default, bool active = true)
@@ -145,6 +150,16 @@ public class Scene
         BuildAnimals();
         gameManager.animals = animals;
 
+        GameObject sample = Make("DropdownSample");
+        dropdownSample = sample.AddComponent<DropdownSample>();
+        dropdownText = Make("Text", sample.transform).AddComponent<TMPro.TextMeshProUGUI>();
+        dropdown = Make("Dropdown", sample.transform).AddComponent<TMPro.TMP_Dropdown>();
+        dropdownWithPlaceholder = Make("DropdownWithPlaceholder", sample.transform).AddComponent<TMPro.TMP_Dropdown>();
+        dropdownWithPlaceholder.value = -1;
+        Set(dropdownSample, "text", dropdownText);
+        Set(dropdownSample, "dropdownWithoutPlaceholder", dropdown);
+        Set(dropdownSample, "dropdownWithPlaceholder", dropdownWithPlaceholder);
+
         trackerModel = Make("TrackerModel");
         Shape(trackerModel.transform, "TrackerMesh");
         Engine.MakePrefab(trackerModel);
@@ -200,6 +215,7 @@ public class Scene
         preview.leftArm = Shape(character.transform, "LeftArm", new Vector3(-0.2f, 1.4f, 0));
         preview.leftForeArm = Shape(preview.leftArm, "LeftForeArm", new Vector3(0, 0, 0.3f));
         preview.cameraContainer = Child(character.transform, "PreviewCameraContainer");
+        previewCamera = Make("PreviewCamera", preview.cameraContainer, new Vector3(0, 1.4f, 2)).AddComponent<Camera>();
     }
 
     void BuildUI()
