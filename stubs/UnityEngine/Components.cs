@@ -92,9 +92,9 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
-        public float normalizedTime { get; private set; }
-
-        public void Play(int stateNameHash, int layer, float normalizedTime) => this.normalizedTime = normalizedTime;
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+        }
 
         public void SetBool(string name, bool value) => parameters[name] = value;
 

@@ -226,7 +226,7 @@ namespace UnityEngine
         /// Calls a message (Awake, Start, Update, OnCollisionEnter...) if the behaviour has it. An
         /// exception is logged and the frame goes on, as in Unity.
         /// </summary>
-        public static object Send(Component target, string message, params object[] args)
+        internal static object Send(Component target, string message, params object[] args)
         {
             Type type = target.GetType();
             if (!messages.TryGetValue((type, message), out MethodInfo method))
@@ -253,7 +253,7 @@ namespace UnityEngine
             }
         }
 
-        public static void Broadcast(string message)
+        internal static void Broadcast(string message)
         {
             foreach (MonoBehaviour behaviour in FindAll<MonoBehaviour>().ToList())
             {

@@ -30,8 +30,6 @@ namespace UnityEngine
         }
 
         public void Sleep() => sleeping = true;
-
-        public bool IsSleeping() => sleeping;
     }
 
     public class Collider : Component
