@@ -22,7 +22,7 @@ namespace UnityEngine
         static bool inFrame;
         static bool endOfFrame;
 
-        public static int frameCount { get; private set; }
+        static int frameCount;
 
         /// <summary>
         /// Loads a scene: what build creates is set up first, then every Awake and OnEnable runs in

@@ -9,9 +9,6 @@ namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force,
-        Acceleration,
-        Impulse,
         VelocityChange
     }
 
@@ -19,13 +16,12 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public float drag { get; set; }
-        public float mass { get; set; } = 1;
         public bool isKinematic { get; set; }
         internal bool sleeping;
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? force : force / mass;
+            velocity += force;
             sleeping = false;
         }
 
@@ -184,7 +180,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Two free bodies leave the contact together, sharing their momentum. A body meeting a
+        /// Two free bodies (all of one mass here) leave the contact together, sharing their momentum. A body meeting a
         /// fixed one, or a sleeping one too slowly to wake it, comes to rest.
         /// </summary>
         static void Respond(Rigidbody a, Rigidbody b)
@@ -192,7 +188,7 @@ namespace UnityEngine
             bool aFree = a && !a.isKinematic, bFree = b && !b.isKinematic;
             if (aFree && bFree && (!a.sleeping && !b.sleeping || (a.velocity - b.velocity).magnitude >= WakeSpeed))
             {
-                Vector3 shared = (a.velocity * a.mass + b.velocity * b.mass) / (a.mass + b.mass);
+                Vector3 shared = (a.velocity + b.velocity) / 2;
                 a.velocity = b.velocity = shared;
                 a.sleeping = b.sleeping = false;
                 return;
