@@ -103,9 +103,10 @@ public class Host
                 Show();
                 return true;
             case "analyse" when words.Length == 3:
+                float seconds = Number(words[1]), scale = Number(words[2]);
                 var analyser = new GameObject("CastleDestructionAnalyser").AddComponent<Debug_CastleDestructionAnalyser>();
-                analyser.timeBetwennTwoBullets = Number(words[1]);
-                analyser.timeScale = Number(words[2]);
+                analyser.timeBetwennTwoBullets = seconds;
+                analyser.timeScale = scale;
                 return true;
             case "capture" when words.Length == 2:
                 Capture(words[1]);

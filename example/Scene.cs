@@ -171,6 +171,7 @@ public class Scene
     {
         controllers = Make("ControllerManager").AddComponent<ControllerManager>();
         controllers.action = triggerAction;
+        controllers.isHandATracker = true;
         foreach (string side in new[] { "left", "right" })
         {
             GameObject controller = Make(side + "Controller", active: false);

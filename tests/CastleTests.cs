@@ -129,7 +129,7 @@ public class CastleTests
     public void TheAnalyserFiresAtItsPaceAndScaleWhileFiringIsAllowed()
     {
         var session = new Session();
-        session.Do("analyse 2 5", "wait 0.5");
+        session.Do("analyse 1 y", "analyse 2 5", "wait 0.5");
         Assert.Equal(1, Time.timeScale);
         session.Do("wait 1.2");
         Assert.Equal(5, Time.timeScale);

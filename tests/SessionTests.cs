@@ -59,7 +59,6 @@ public class SessionTests
         Assert.Same(session.Scene.rightController.transform.GetChild(0), ControllerManager.Instance.HandTransform);
 
         session = new Session();
-        session.Scene.controllers.isHandATracker = true;
         session.Do("head 0.01 1.2 0", "tracker 0 0.25 0.95 0.05", "tracker 1 0.3 0.7 0.3", "controller right 0 1.5 0.5", "wait 0.1", "click calibrate", "wait 0.1");
         Assert.Same(TrackerManager.GetTracker(1), ControllerManager.Instance.HandTransform);
     }
