@@ -7,10 +7,10 @@ public class Canon_Ball : MonoBehaviour
     public AudioClip explosionClip;
     private bool _alreadyPlayedSound = false;
 
-    private void OnEnable()
+    private void Start()
     {
         // Drag and speed are each scaled by a random 0.75–1.25 so that shots differ. This runs
-        // once, when the ball is enabled.
+        // once, after Fire has given the ball its speed.
         GetComponent<Rigidbody>().drag *= Random.Range(0.75f, 1.25f);
         GetComponent<Rigidbody>().velocity *= Random.Range(0.75f, 1.25f);
     }

@@ -31,6 +31,8 @@ public class Chicken : MonoBehaviour
 
     private void OnEnable()
     {
+        // Disabling the object stopped a pause's coroutine, so the walk starts again unpaused.
+        pauseWalk = false;
         // A random start point in the animation keeps chickens from moving in step.
         animator.Play(0, 0, Random.Range(0f, 1f));
         if (followPath && path != null)

@@ -130,7 +130,11 @@ public class CurvedArrow : MonoBehaviour
 
 	internal void Refresh()
 	{
+		// Meshes are not collected: the one that the last refresh built is destroyed.
+		Mesh previousMesh = GetMeshFilter().mesh;
 		GetMeshFilter().mesh = GenerateMesh();
+		if (previousMesh != null)
+			DestroyImmediate(previousMesh);
 		GetMeshRenderer().material = material;
 		_prevStartAngle = startAngle;
 		_prevEndAngle = endAngle;

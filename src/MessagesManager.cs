@@ -113,8 +113,8 @@ public class MessagesManager : MonoBehaviour
         curvedArrow.gameObject.SetActive(activeArrow);
         sustainCircle.gameObject.SetActive(activeCircle);
 
-        // Unlike LinearFeedback, there is no guard here, so SustainDuration must be non-zero.
-        sustainCircleProgression.fillAmount = (Singleton<GameManager>.Instance.sustainElapsedTime / Variables.SustainDuration);
+        // As in LinearFeedback, a zero or negative duration shows a full circle.
+        sustainCircleProgression.fillAmount = Variables.SustainDuration > 0 ? Singleton<GameManager>.Instance.sustainElapsedTime / Variables.SustainDuration : 1;
 
         // update the score
         scoreBoard.text = CastleBuilder.destroyedCastleCount.ToString("F0");

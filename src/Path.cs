@@ -112,8 +112,9 @@ public class Path : MonoBehaviour
         // Init, which is why the coroutine waits for IsInit first.
         Task<List<Point>> task = Task.Run(()=>{return graph.ComputePath(20);});
         yield return new WaitUntil(()=>{return task.IsCompleted;});
-        // ComputePath can return null, which GenerateSpline does not handle.
-        GenerateSpline(task.Result);
+        // ComputePath returns null when it finds no path: the spline is then kept as it was.
+        if (task.Result != null)
+            GenerateSpline(task.Result);
         initializing = false;
     }
 

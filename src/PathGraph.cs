@@ -81,7 +81,7 @@ public class PathGraph : MonoBehaviour
         public bool Valid()
         {
             // True for a link between two distinct points.
-            return !pointA.Equals(pointB) && pointA != null && pointB != null;
+            return pointA != null && pointB != null && !pointA.Equals(pointB);
         }
 
         public override string ToString()
@@ -120,7 +120,7 @@ public class PathGraph : MonoBehaviour
     /// </summary>
     public List<Point> ComputePath(int pathLimit = 20)
     {
-        System.Random random = new System.Random();
+        System.Random random = new System.Random(System.Guid.NewGuid().GetHashCode());
         // An empty border list would make the index picks below fail.
         if (borderPoints.Count <= 0) // Panic 
         {
@@ -226,7 +226,7 @@ public class PathGraph : MonoBehaviour
     public static void Shuffle<T>(List<T> list)
     {
         // A Fisher-Yates shuffle: each pass swaps a random element from 0 to n into slot n.
-        System.Random rand = new System.Random();
+        System.Random rand = new System.Random(System.Guid.NewGuid().GetHashCode());
         int n = list.Count;
         while (n > 1)
         {

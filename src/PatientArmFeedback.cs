@@ -44,6 +44,7 @@ public class PatientArmFeedback : MonoBehaviour
             // The elbow marker keeps the tracker's direction from the shoulder but sits at the
             // calibrated arm length, showing how far the tracker is from the model.
             debug_elbow.position = Singleton<CalibrationManager>.Instance.CalibratedShoulderPosition + directionElbow * Singleton<CalibrationManager>.Instance.CalibratedArmLength;
+            debug_elbowtracker.gameObject.SetActive(debug);
             debug_elbowtracker.position = Singleton<ControllerManager>.Instance.ElbowPosition;
 
             // Placement de la main à partir du coude et en prenant en compte la longueur de l'avant bras du patient

@@ -75,7 +75,7 @@ public class UIManager : Singleton<UIManager>
 
         // The guidance message stays visible in every state except LimitationSet.
         messagePanel.SetActive(GameManager.Instance.softwareState != GameManager.SoftwareState.LimitationSet);
-        messagePanel_text.text = PatientManager.GPv3.GetTranslation(GetMessageKey());
+        messagePanel_text.text = GetMessageKey();
 
         // The preview shows the left arm when PreviewSideRight is false.
         previewManager.left = !Variables.PreviewSideRight;

@@ -92,6 +92,12 @@ public class AnimalTests
         Assert.Equal(chicken.path.speedMultiplier, chicken.animator.GetFloat("SpeedMultiplier"));
         List<Vector3> walking = Walk(session, chicken, 10);
         Assert.NotEqual(walking[0], walking[9]);
+
+        // Hidden during a pause, which stops the pause, then shown again: it walks on.
+        WalkUntil(session, chicken, () => !chicken.animator.GetBool("Walking"));
+        session.Do("set show_animals false", "wait 0.1", "set show_animals true", "wait 0.0166667");
+        Assert.True(chicken.transform.position.y < -5);
+        WalkUntil(session, chicken, () => chicken.transform.position.y > -5);
     }
 
     [Fact]

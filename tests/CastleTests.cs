@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -43,6 +44,19 @@ public class CastleTests
             Assert.True(next.audioSource_CannonFire.isPlaying);
             Assert.DoesNotContain(Canon.canons, canon => canon.canonParticleSystem.isPlaying);
         }
+
+        // Once a ball flies, its speed is scaled at random.
+        var speeds = new List<float>();
+        for (int shot = 0; shot < 5; shot++)
+        {
+            Canon_Ball[] before = Object.FindObjectsOfType<Canon_Ball>();
+            Canon.FireRandomCanon();
+            Rigidbody ball = Object.FindObjectsOfType<Canon_Ball>().Except(before).Single().GetComponent<Rigidbody>();
+            session.Do("wait 0.0166667");
+            speeds.Add(ball.velocity.magnitude);
+        }
+        Assert.All(speeds, speed => Assert.InRange(speed, 74, 126));
+        Assert.True(speeds.Max() - speeds.Min() > 1);
     }
 
     static GameObject Explosion() =>

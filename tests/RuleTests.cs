@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -84,6 +85,17 @@ public class RuleTests
         Assert.All(paths, p => Assert.Equal(new[] { oneWay.a, oneWay.m, oneWay.b }, p));
 
         Assert.Null(Graph(PathGraph.Link.Direction.Both, PathGraph.Link.Direction.Both, false).graph.ComputePath());
+
+        // A path that finds no way through has no spline, and says so once the search is over.
+        Path path = Graph(PathGraph.Link.Direction.AB, PathGraph.Link.Direction.BA).graph.gameObject.AddComponent<Path>();
+        path.graph = path.GetComponent<PathGraph>();
+        path.GeneratePath(false);
+        for (int i = 0; i < 200 && path.Compute(0, out _, out _) == Path.ComputeState.Initializing; i++)
+        {
+            Thread.Sleep(5);
+            Engine.Step();
+        }
+        Assert.Equal(Path.ComputeState.NoSpline, path.Compute(0, out _, out _));
     }
 
     static string Type(TMP_InputValidator validator, string characters)
