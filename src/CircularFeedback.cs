@@ -35,15 +35,15 @@ public class CircularFeedback : MonoBehaviour
         
         foreach (MeshRenderer meshRenderer in _minCursorRenderers)
         {
-            // The min bound is highlighted for hand directions 0–1 and the max bound for 2 and
-            // above, only in hand movement mode.
-            meshRenderer.material = (int) GameManager.Instance.handDirection <= 1 && GameManager.Instance.softwareState == GameManager.SoftwareState.HandMovement ? activeBoundMaterial : inactiveBoundMaterial;
+            // The min bound is highlighted for ToMin and HoldMin and the max bound for ToMax and
+            // HoldMax, only in hand movement mode.
+            meshRenderer.material = GameManager.Instance.handDirection <= GameManager.HandDirection.HoldMin && GameManager.Instance.softwareState == GameManager.SoftwareState.HandMovement ? activeBoundMaterial : inactiveBoundMaterial;
 
         }
         
         foreach (MeshRenderer meshRenderer in _maxCursorRenderers)
         {
-            meshRenderer.material = (int) GameManager.Instance.handDirection > 1 && GameManager.Instance.softwareState == GameManager.SoftwareState.HandMovement ? activeBoundMaterial : inactiveBoundMaterial;
+            meshRenderer.material = GameManager.Instance.handDirection > GameManager.HandDirection.HoldMin && GameManager.Instance.softwareState == GameManager.SoftwareState.HandMovement ? activeBoundMaterial : inactiveBoundMaterial;
         }
 
         foreach (MeshRenderer meshRenderer in _cursorRenderers)

@@ -309,7 +309,7 @@ public class GameManager : Singleton<GameManager>
             {
                 // Without valid placement the displayed angle drifts at 50 degrees per second
                 // toward the current goal, and it increases while the state is ToMin or HoldMin.
-                float modifier = (int)handDirection <= 1 ? 1 : -1;
+                float modifier = handDirection <= HandDirection.HoldMin ? 1 : -1;
                 float delta = modifier * Time.deltaTime * 50;
                 Variables.ForearmAngle = Mathf.Clamp(Variables.ForearmAngle + delta, Variables.ForearmAngleMin, Variables.ForearmAngleMax);
                 // The unclamped value adds the delta after the clamped value was stored, so it can
@@ -382,8 +382,8 @@ public class GameManager : Singleton<GameManager>
     private void ValueReached()
     {
         sustainElapsedTime = 0;
-        // States 0 and 1 belong to the minimum; this must run before handDirection moves on.
-        if ((int)handDirection <= 1)
+        // ToMin and HoldMin belong to the minimum; this must run before handDirection moves on.
+        if (handDirection <= HandDirection.HoldMin)
         {
             events.OnMinValueReached.Invoke();
         }
@@ -399,7 +399,7 @@ public class GameManager : Singleton<GameManager>
 
         // A zero or negative duration reports a full hold.
         float percentage = Variables.SustainDuration > 0 ? sustainElapsedTime / Variables.SustainDuration : 1;
-        if ((int)handDirection <= 1)
+        if (handDirection <= HandDirection.HoldMin)
         {
             events.OnMinValueSustain.Invoke(percentage);
         }
@@ -412,7 +412,7 @@ public class GameManager : Singleton<GameManager>
     private void ValueSustained()
     {
         sustainElapsedTime = 0;
-        if ((int)handDirection <= 1)
+        if (handDirection <= HandDirection.HoldMin)
         {
             events.OnMinValueSustained.Invoke();
         }

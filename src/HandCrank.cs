@@ -73,7 +73,7 @@ public class HandCrank : MonoBehaviour
         float feedbackValue = Time.time * 2 % 1;
 
         // From ElbowPlacement on, which means whenever calibrated, the elbow cue stays visible.
-        elbowPositionFeedback.SetActive((int)GameManager.Instance.softwareState >= 1 || alwaysVisible);
+        elbowPositionFeedback.SetActive(GameManager.Instance.softwareState >= GameManager.SoftwareState.ElbowPlacement || alwaysVisible);
         elbowPositionFeedbackEffect.gameObject.SetActive(GameManager.Instance.softwareState == GameManager.SoftwareState.ElbowPlacement || alwaysVisible);
         elbowPositionFeedbackEffect.localScale = Vector3.one * feedbackValue;
 

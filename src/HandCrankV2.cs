@@ -82,7 +82,7 @@ public class HandCrankV2 : MonoBehaviour
 
             //Feedbacks
             float feedbackValue = Time.time % 1;
-            elbowIndicator.gameObject.SetActive((int)GameManager.Instance.softwareState >= 1 || alwaysVisible);
+            elbowIndicator.gameObject.SetActive(GameManager.Instance.softwareState >= GameManager.SoftwareState.ElbowPlacement || alwaysVisible);
             elbowIndicatorEffect.localScale = Vector3.one * feedbackValue;
 
             handleIndicator.gameObject.SetActive(GameManager.Instance.softwareState == GameManager.SoftwareState.HandPlacement || alwaysVisible);
