@@ -48,13 +48,13 @@ public class CircularFeedback : MonoBehaviour
 
         foreach (MeshRenderer meshRenderer in _cursorRenderers)
         {
-            bool hand = GameManager.Instance.softwareState == GameManager.SoftwareState.HandMovement;
-            // Despite its name, angleOutBounds is true when the angle is within 10° beyond either
-            // bound, e.g. bounds 20–80 accept 10 to 90.
-            bool angleOutBounds = !(Variables.ForearmAngleUnclamped < Variables.ForearmAngleMin - 10 || Variables.ForearmAngleUnclamped > Variables.ForearmAngleMax + 10);
+            bool handMovement = GameManager.Instance.softwareState == GameManager.SoftwareState.HandMovement;
+            // angleInBounds is true when the angle is at most 10° beyond either bound, e.g. bounds
+            // 20–80 accept 10 to 90.
+            bool angleInBounds = !(Variables.ForearmAngleUnclamped < Variables.ForearmAngleMin - 10 || Variables.ForearmAngleUnclamped > Variables.ForearmAngleMax + 10);
             // Odd hand direction values pick the active material in place of the cursor material.
-            bool videoGame = (int)GameManager.Instance.handDirection % 2 == 1;
-            meshRenderer.material = hand ? (angleOutBounds ? (videoGame ? activeBoundMaterial : cursorMaterial) : cursorOverboundsMaterial) : inactiveBoundMaterial;
+            bool holding = (int)GameManager.Instance.handDirection % 2 == 1;
+            meshRenderer.material = handMovement ? (angleInBounds ? (holding ? activeBoundMaterial : cursorMaterial) : cursorOverboundsMaterial) : inactiveBoundMaterial;
         }
     }
 

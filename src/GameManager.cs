@@ -235,10 +235,10 @@ public class GameManager : Singleton<GameManager>
             if (CorrectElbowAngle.IsTrue && CorrectHandAngle.IsTrue)
             {
                 //Calculate move
-                Vector3 projectedHandTarget60 = Vector3.ProjectOnPlane(GetHandTargetPosition(0) - elbowInterceptionPoint, elbowDirection);
+                Vector3 projectedHandTarget0 = Vector3.ProjectOnPlane(GetHandTargetPosition(0) - elbowInterceptionPoint, elbowDirection);
                 // Signed angle from the tracked hand to the zero-angle target about the upper arm,
                 // which is the patient's current forearm rotation.
-                float targetAngle = Vector3.SignedAngle(trackedHandForward, projectedHandTarget60, elbowDirection);
+                float targetAngle = Vector3.SignedAngle(trackedHandForward, projectedHandTarget0, elbowDirection);
                 if (Singleton<CalibrationManager>.Instance.CalibratedHandSide == CalibrationManager.Side.Left) targetAngle *= -1;
 
                 if (minAngleReached > targetAngle)

@@ -51,9 +51,9 @@ public class HandCrank : MonoBehaviour
 
         elbowRotationPivot.localEulerAngles = new Vector3(-Variables.ForearmAngle, 0, 0);
         Vector3 wristDelta = (GameManager.Instance.GetHandTargetPosition(Variables.ForearmAngle) - elbowRotationPivot.position).normalized;
-        Vector3 hipWristDirection = (GameManager.Instance.ElbowTargetPosition - CalibrationManager.Instance.CalibratedShoulderPosition).normalized;
-        if (CalibrationManager.Instance.CalibratedHandSide == CalibrationManager.Side.Left) hipWristDirection *= -1;
-        elbowRotationPivot.LookAt(elbowRotationPivot.position + wristDelta, Vector3.Cross(wristDelta, hipWristDirection));
+        Vector3 upperArmDirection = (GameManager.Instance.ElbowTargetPosition - CalibrationManager.Instance.CalibratedShoulderPosition).normalized;
+        if (CalibrationManager.Instance.CalibratedHandSide == CalibrationManager.Side.Left) upperArmDirection *= -1;
+        elbowRotationPivot.LookAt(elbowRotationPivot.position + wristDelta, Vector3.Cross(wristDelta, upperArmDirection));
 
         elbowGearRotationPivot.localEulerAngles = new Vector3(Variables.ForearmAngle, 0, 0);
 

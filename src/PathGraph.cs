@@ -129,26 +129,26 @@ public class PathGraph : MonoBehaviour
         }
 
         // Choix de deux point de départ et d'arrivé
-        int pointIndex = 0;
         int endIndex = 0;
+        int startIndex = 0;
 
-        // Choix du point de départ
+        // Choix du point d'arrivée, puis d'un point de départ différent
         if (borderPoints.Count > 1)
         {
             // Indiquer si le point A et le point B sont différents à 10 essais
             int maxAttempts = 10;
             int numAttempt = 0;
-            pointIndex = random.Next(0, borderPoints.Count);
+            endIndex = random.Next(0, borderPoints.Count);
             do
             {
-                endIndex = random.Next(0, borderPoints.Count);
+                startIndex = random.Next(0, borderPoints.Count);
                 numAttempt++;
 
-            } while (pointIndex == endIndex && numAttempt < maxAttempts);
+            } while (endIndex == startIndex && numAttempt < maxAttempts);
         }
 
         // Calcul d'une liste de chemin à l'aide des points sélectionnés
-        List<Point> result = ComputePathRecursive(borderPoints[pointIndex], borderPoints[endIndex], null, 0, pathLimit);
+        List<Point> result = ComputePathRecursive(borderPoints[endIndex], borderPoints[startIndex], null, 0, pathLimit);
 
         if (result == null)
         {
@@ -157,7 +157,7 @@ public class PathGraph : MonoBehaviour
         }
 
         // Check validity
-        if (!borderPoints[pointIndex].Equals(result[result.Count - 1]))
+        if (!borderPoints[endIndex].Equals(result[result.Count - 1]))
         {
             Debug.LogWarning("[PathGraph] path does not end by the wanted ending.");
         }
