@@ -80,8 +80,8 @@ public class MessagesManager : MonoBehaviour
             int min = Mathf.FloorToInt(Variables.ForearmAngleMin);
             int max = Mathf.FloorToInt(Variables.ForearmAngleMax);
             // Moving toward the minimum runs the arrow from max to min, otherwise from min to max.
-            curvedArrow.startAngle = Mathf.FloorToInt(Singleton<GameManager>.Instance.handDirection <= GameManager.HandDirection.HoldMin ? max : min);
-            curvedArrow.endAngle = Mathf.FloorToInt(Singleton<GameManager>.Instance.handDirection <= GameManager.HandDirection.HoldMin ? min : max);
+            curvedArrow.startAngle = Singleton<GameManager>.Instance.handDirection <= GameManager.HandDirection.HoldMin ? max : min;
+            curvedArrow.endAngle = Singleton<GameManager>.Instance.handDirection <= GameManager.HandDirection.HoldMin ? min : max;
 
             // Mirrors the angles for the right arm. For example, 30 becomes 150.
             if (Singleton<CalibrationManager>.Instance.CalibratedHandSide == CalibrationManager.Side.Right)
